@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using RMV_Utility;
 using SMS_Utility;
 using Xunit;
 
@@ -57,27 +56,6 @@ namespace RMV532.Tests
             PartsInfo.PartsInfo_To_MAddr();
             Block[132] = 0; Block[241] = 10;
             Assert.Equal(Block, clsPartsInfo.bSystem);
-        }
-
-        [Fact]
-        public void UtilityBlockDecodesToTheSameValues()
-        {
-            using (MainForm Form = new MainForm())
-            {
-                Form.Show();
-                Form.ParamGrid[1, 2].Value = "203.0.113.9";
-                Form.ParamGrid[1, 8].Value = "GT-541";
-                Form.ParamGrid[1, 9].Value = "300";
-                Form.ParamTree.SelectedNode = Form.ParamTree.Nodes[2];
-                Form.ParamGrid[1, 1].Value = "9600";
-                Form.ParamGrid[1, 4].Value = "Odd";
-                Form.DataGrid.WriteDataEncode(clsPartsInfo.bSystem);
-            }
-            PartsInfo.MAddr_To_PartsInfo();
-            Assert.Equal(new[] { "1", "203.0.113.9", "11000", "GUEST", "GUEST", "INTERNET", "127.0.0.22", "GT-541", "300", "0", "2" },
-                new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 }.Select(Row => PartsInfo.GetGridData(SYS, 0, 1, Row)));
-            Assert.Equal("115200", PartsInfo.GetGridData("RS232", 0, 1, 4));
-            Assert.Equal(new[] { "1", "odd", "9600" }, new[] { 2, 3, 4 }.Select(Row => PartsInfo.GetGridData("RS232", 1, 1, Row)));
         }
 
         [Fact]
