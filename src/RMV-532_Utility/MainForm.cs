@@ -9,6 +9,9 @@ namespace RMV_Utility
         internal TreeView ParamTree = new TreeView();
         internal DataGridView ParamGrid = new DataGridView();
         internal TextBox InstructionText = new TextBox();
+        internal ToolStripTextBox HostText = new ToolStripTextBox() { Text = "127.0.0.1", AutoSize = false, Width = 120 };
+        internal ToolStripTextBox PortText = new ToolStripTextBox() { Text = "502", AutoSize = false, Width = 60 };
+        private CDeviceLink DeviceLink = new CDeviceLink();
 
         public MainForm()
         {
@@ -38,7 +41,10 @@ namespace RMV_Utility
             FileMenu.DropDownItems.Add("Load", null, (s, e) => DataGrid.Load(ParamGrid));
             FileMenu.DropDownItems.Add("Save", null, (s, e) => DataGrid.Write(ParamGrid));
             FileMenu.DropDownItems.Add("Save As", null, (s, e) => DataGrid.WriteAS(ParamGrid));
-            Menu.Items.Add(FileMenu);
+            ToolStripMenuItem DeviceMenu = new ToolStripMenuItem("Device");
+            DeviceMenu.DropDownItems.Add("Read", null, (s, e) => ReadDevice());
+            DeviceMenu.DropDownItems.Add("Write", null, (s, e) => WriteDevice());
+            Menu.Items.AddRange(new ToolStripItem[] { FileMenu, DeviceMenu, new ToolStripLabel("Host"), HostText, new ToolStripLabel("Port"), PortText });
 
             Controls.Add(ParamGrid);
             Controls.Add(ParamTree);
@@ -56,6 +62,48 @@ namespace RMV_Utility
                 DataGrid.DataGridUpdate_SYS(ParamGrid);
             else
                 DataGrid.DataGridUpdate_Port(ParamGrid, ParamTree.SelectedNode.Index - 1);
+        }
+
+        private void ReadDevice()
+        {
+            try
+            {
+                DataGrid.ReadDataDecode(DeviceLink.ReadBlock(HostText.Text, Convert.ToInt32(PortText.Text)));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("ReadDevice ==> " + ex.Message);
+            }
+        }
+
+        private void WriteDevice()
+        {
+            try
+            {
+                string Failed = null;
+                int IPResult = DataGrid.CheckIP();
+                if (IPResult != 1)
+                    Failed = (IPResult == -1) ? "Remote Server" : "Virtual IP";
+                else if (!DataGrid.CheckServerPort())
+                    Failed = "Remote Server Port";
+                else if (DataGrid.CheckEndParam() != 1)
+                    Failed = "Com End Param.";
+
+                if (Failed != null)
+                {
+                    ParamTree.SelectedNode = ParamTree.Nodes[0];
+                    MessageBox.Show(Failed + " is not valid and is reset. Nothing is written.");
+                    return;
+                }
+
+                byte[] Block = new byte[CDeviceLink.Block_Size];
+                DataGrid.WriteDataEncode(Block);
+                DeviceLink.WriteBlock(HostText.Text, Convert.ToInt32(PortText.Text), Block);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("WriteDevice ==> " + ex.Message);
+            }
         }
     }
 }
