@@ -11,22 +11,6 @@ namespace RMV532.Tests
         private readonly clsPartsInfo PartsInfo = new clsPartsInfo();
         private const string SYS = "System", PBOOK = "Phone Book", ALARM = "Alarm Message";
 
-        private byte[] DecodeDeviceBlock()
-        {
-            byte[] Block = new byte[262];
-            Encoding.ASCII.GetBytes("203.0.113.9", 0, 11, Block, 2);
-            Block[34] = 0x2A; Block[35] = 0xF8;
-            Encoding.ASCII.GetBytes("APN", 0, 3, Block, 100);
-            Block[132] = 0xFF;
-            Block[202] = 10; Block[203] = 0x03;
-            Block[204] = 6; Block[205] = 0x4B;
-            Block[243] = 127; Block[244] = 22;
-            Block[257] = 2; Block[261] = 7;
-            Array.Copy(Block, clsPartsInfo.bSystem, 262);
-            PartsInfo.MAddr_To_PartsInfo();
-            return Block;
-        }
-
         [Fact]
         public void CellsAreReadAndSetByTreeName()
         {
@@ -46,7 +30,17 @@ namespace RMV532.Tests
         [Fact]
         public void DeviceBlockDecodesAndEncodesBack()
         {
-            byte[] Block = DecodeDeviceBlock();
+            byte[] Block = new byte[262];
+            Encoding.ASCII.GetBytes("203.0.113.9", 0, 11, Block, 2);
+            Block[34] = 0x2A; Block[35] = 0xF8;
+            Encoding.ASCII.GetBytes("APN", 0, 3, Block, 100);
+            Block[132] = 0xFF;
+            Block[202] = 10; Block[203] = 0x03;
+            Block[204] = 6; Block[205] = 0x4B;
+            Block[243] = 127; Block[244] = 22;
+            Block[257] = 2; Block[261] = 7;
+            Array.Copy(Block, clsPartsInfo.bSystem, 262);
+            PartsInfo.MAddr_To_PartsInfo();
             Assert.Equal(new[] { "VxComm Mode", "7", "203.0.113.9", "11000", "", "", "APN", "127.0.0.22", "", "10", "0", "2" },
                 new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 }.Select(Row => PartsInfo.GetGridData(SYS, 0, 1, Row)));
             Assert.Equal(new[] { "COM1", "8", "1", "none", "115200" }, new[] { 0, 1, 2, 3, 4 }.Select(Row => PartsInfo.GetGridData("RS232", 0, 1, Row)));
