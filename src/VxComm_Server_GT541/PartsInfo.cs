@@ -51,12 +51,12 @@ namespace SMS_Utility
 				return strRS232[cIndex,row,column];
 			else if (strType == TreeName_PBOOK)
 			{
-				if(cIndex <= iPhoneGroup_Max)
+				if(cIndex < iPhoneGroup_Max)
 					return strPhoneBook[cIndex,row,column];
 			}
 			else if (strType == TreeName_ALARMMSG)
 			{
-				if(cIndex <= iAlarmChannel_Max)
+				if(cIndex < iAlarmChannel_Max)
 					return strAlarmMessage[cIndex,row,column];
 			}
 			return "";

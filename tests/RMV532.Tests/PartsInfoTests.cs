@@ -25,6 +25,8 @@ namespace RMV532.Tests
             Assert.Equal("0911", PartsInfo.GetGridData(PBOOK, 9, 1, 10));
             Assert.Equal("on", PartsInfo.GetGridData(ALARM, 7, 1, 15));
             Assert.Equal("", PartsInfo.GetGridData("Other", 0, 1, 3));
+            Assert.Equal("", PartsInfo.GetGridData(PBOOK, 10, 1, 0));
+            Assert.Equal("", PartsInfo.GetGridData(ALARM, 8, 1, 0));
         }
 
         [Fact]
