@@ -526,9 +526,9 @@ namespace RMV_Utility
         {
             try
             {
-                WriteBuffer[Address_NetID] = (byte)byte.Parse(SystemGrid[0].Value);
+                WriteBuffer[Address_NetID] = byte.Parse(SystemGrid[0].Value);
                 WriteBuffer[Address_DeviceFunction] = SerachIndex(SystemGrid[1].ComboxText, SystemGrid[1].Value);
-                System.Text.Encoding.ASCII.GetBytes(SystemGrid[2].Value, 0, SystemGrid[2].Value.Length, WriteBuffer, 2);
+                System.Text.Encoding.ASCII.GetBytes(SystemGrid[2].Value, 0, SystemGrid[2].Value.Length, WriteBuffer, Address_RemoteServerIP);
                 WriteBuffer[Address_RemoteServerPort] = (byte)((Convert.ToInt32(SystemGrid[3].Value) >> 8) & 0xFF);
                 WriteBuffer[Address_RemoteServerPort + 1] = (byte)(Convert.ToInt32(SystemGrid[3].Value) & 0xFF);
                
