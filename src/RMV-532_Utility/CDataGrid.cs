@@ -560,14 +560,14 @@ namespace RMV_Utility
         {
             try
             {
-                byte data7, data10, data11;
+                byte DataBit, StopBit, Parity;
                 int Address = (Address_SerialPort + PortNum) * 2;
 
                 WriteBuffer[Address] = (byte)(SerachIndex(PortConfig[1].ComboxText, PortConfig[1].Value) + 4);
-                data7 = (byte)(SerachIndex(PortConfig[2].ComboxText, PortConfig[2].Value) + 2);
-                data10 = SerachIndex(PortConfig[3].ComboxText, PortConfig[3].Value);
-                data11 = SerachIndex(PortConfig[4].ComboxText, PortConfig[4].Value);
-                WriteBuffer[Address + 1] = (byte)((data11 << 5) | (data10 << 3) | data7);
+                DataBit = (byte)(SerachIndex(PortConfig[2].ComboxText, PortConfig[2].Value) + 2);
+                StopBit = SerachIndex(PortConfig[3].ComboxText, PortConfig[3].Value);
+                Parity = SerachIndex(PortConfig[4].ComboxText, PortConfig[4].Value);
+                WriteBuffer[Address + 1] = (byte)((Parity << 5) | (StopBit << 3) | DataBit);
             }
             catch (Exception ex)
             {
