@@ -269,7 +269,7 @@ namespace SMS_Utility
 			for (i=0;i<iRS232_Max;i++)
 			{
 				strRS232[i,4,1] = ByteToBaudrate(bSystem[(100+i+1)*2]);
-				string []stringes = DatabitToByte(bSystem[(100+i+1)*2+1]);
+				string []stringes = ByteToDatabit(bSystem[(100+i+1)*2+1]);
 				strRS232[i,1,1] = stringes[0];
 				strRS232[i,2,1] = stringes[1];
 				strRS232[i,3,1] = stringes[2];
@@ -451,7 +451,7 @@ namespace SMS_Utility
 			return bByte;
 		}
 
-		private string[] DatabitToByte(byte bData)
+		private string[] ByteToDatabit(byte bData)
 		{
 			string[] stringes = new string[3];
 			byte bTmp;
