@@ -207,18 +207,18 @@ namespace RMV_Utility
 
         public void New(DataGridView FormDataGrid)
         {
-            SaveFileDialog NewAlarmFileDialog2 = new SaveFileDialog();
-            NewAlarmFileDialog2.Title = "儲存檔案";
+            SaveFileDialog NewFileDialog = new SaveFileDialog();
+            NewFileDialog.Title = "儲存檔案";
 
-            NewAlarmFileDialog2.InitialDirectory = @"c:\\";
-            NewAlarmFileDialog2.Filter = "文字檔(*.txt) |*.txt|其它檔案(*.*)|*.*";
-            if (NewAlarmFileDialog2.ShowDialog() == DialogResult.OK)
+            NewFileDialog.InitialDirectory = @"c:\\";
+            NewFileDialog.Filter = "文字檔(*.txt) |*.txt|其它檔案(*.*)|*.*";
+            if (NewFileDialog.ShowDialog() == DialogResult.OK)
             {
-                Stream myStream2;
-                if ((myStream2 = NewAlarmFileDialog2.OpenFile()) != null)
+                Stream myStream;
+                if ((myStream = NewFileDialog.OpenFile()) != null)
                 {
-                    StreamWriter sw2 = null;
-                    sw2 = new StreamWriter(myStream2);
+                    StreamWriter sw = null;
+                    sw = new StreamWriter(myStream);
                     try
                     {
                         SystemGrid[0].Value = "1";
@@ -248,7 +248,7 @@ namespace RMV_Utility
                     {
                         Console.WriteLine(IOException.ToString());
                     }
-                    sw2.Close();
+                    sw.Close();
                 }
             }
         }
